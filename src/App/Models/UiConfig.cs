@@ -1,0 +1,9 @@
+namespace Plugin.App.Models
+{
+    public class UiConfig
+    {
+        public bool DarkMode { get; set; }
+        
+        public bool EnableSpeechTemplate { get; set; }
+    }
+}

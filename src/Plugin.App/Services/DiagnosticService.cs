@@ -12,6 +12,8 @@ using Plugin.Sdk.Wpf.Dialogs.Diagnostics.Models;
 using RestSharp;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Payments;
+using NamedParameter = Autofac.NamedParameter;
+using PluginContext = Plugin.Sdk.Wpf.PluginContext;
 
 namespace Plugin.App.Services
 {

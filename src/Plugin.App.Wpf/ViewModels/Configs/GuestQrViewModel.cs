@@ -10,7 +10,6 @@ using System.Windows.Threading;
 using Plugin.Sdk.Wpf;
 using Plugin.Sdk.Wpf.ViewModels;
 using QRCoder;
-using QRCoder.Xaml;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using Serilog;

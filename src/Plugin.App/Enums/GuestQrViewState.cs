@@ -1,0 +1,9 @@
+namespace Plugin.App.Enums
+{
+    public enum GuestQrViewState
+    {
+        Wait,
+        Paid,
+        Cancel
+    }
+}

@@ -1,0 +1,11 @@
+namespace Plugin.App.Enums
+{
+    public enum PayStatus
+    {
+        NotPaid,
+        Paid,
+        Cancelled,
+        Error,
+        NoConnection = Error
+    }
+}

@@ -16,7 +16,6 @@ namespace Resto.Front.Api.InMemory
 {
     public class FrontHost : IOperationService, IPluginIntegrationService, INotificationService, ILog, IViewManager
     {
-        private readonly Dictionary<string, bool> _users = new Dictionary<string, bool>();
         private readonly List<Credentials> _credentials = new List<Credentials>();
         private readonly Subject<(IOrder Order, IViewManager ViewManager)> _beforeOrderBill = new Subject<(IOrder, IViewManager)>();
 
@@ -27,6 +26,8 @@ namespace Resto.Front.Api.InMemory
         }
 
         public string ConfigsDirectory { get; }
+        /// <summary>The users' PINs, each with whether that user is an administrator.</summary>
+        public Dictionary<string, bool> Users { get; } = new Dictionary<string, bool>();
         public List<PaymentType> PaymentTypes { get; } = new List<PaymentType>();
         public List<Order> Orders { get; } = new List<Order>();
         public Dictionary<string, IExternalPaymentProcessor> PaymentSystems { get; } = new Dictionary<string, IExternalPaymentProcessor>();
@@ -46,8 +47,6 @@ namespace Resto.Front.Api.InMemory
             PluginContext.Log = this;
             return this;
         }
-
-        public void AddUser(string pin, bool isAdministrator) => _users[pin] = isAdministrator;
 
         public void PressButton(string caption) => PluginsMenu[caption](this);
 
@@ -79,7 +78,7 @@ namespace Resto.Front.Api.InMemory
 
         public ICredentials AuthenticateByPin(string pin)
         {
-            if (pin == null || !_users.ContainsKey(pin))
+            if (pin == null || !Users.ContainsKey(pin))
                 throw new UnauthorizedAccessException("Unknown PIN.");
             var credentials = new Credentials(pin);
             _credentials.Add(credentials);
@@ -87,7 +86,7 @@ namespace Resto.Front.Api.InMemory
         }
 
         public bool IsAdministrator(ICredentials credentials) =>
-            _credentials.Contains(credentials) && _users[((Credentials)credentials).Pin];
+            _credentials.Contains(credentials) && Users[((Credentials)credentials).Pin];
 
         public IDisposable RegisterPaymentSystem(IExternalPaymentProcessor processor)
         {

@@ -67,7 +67,14 @@ namespace Plugin.Tests
 
         public string Url { get; }
 
-        public string Get(string path) => new HttpClient().GetStringAsync(Url + path).Result;
+        /// <summary>What the server answers the test account.</summary>
+        public string Get(string path)
+        {
+            using var client = new HttpClient();
+            client.DefaultRequestHeaders.Add("ApiKey", "test-api-key");
+            client.DefaultRequestHeaders.Add("UserToken", "test-user-token");
+            return client.GetStringAsync(path.StartsWith("http") ? path : Url + path).Result;
+        }
 
         public void Dispose()
         {
@@ -95,7 +102,7 @@ namespace Plugin.Tests
         {
             Host = new FrontHost(Path.Combine(Path.GetTempPath(), "plugin-tests", Guid.NewGuid().ToString("N"))).Install();
             Host.PaymentTypes.Add(NewPayType);
-            Host.AddUser(UserPin, false);
+            Host.Users[UserPin] = false;
 
             var frontPlugin = new FrontPlugin();
             var assembly = typeof(EntryPoint).Assembly;
@@ -120,6 +127,8 @@ namespace Plugin.Tests
                 .CreateAllWithPrecreationAttribute()
                 .RunPlugin(frontPlugin, _subscription);
             Container.Resolve<BaseConfigurationService<NewPayConfig>>().Save(Config(server, apiKey, userToken));
+            // LazyCache's default cache is the process's: what an earlier test saved must not stay in it.
+            Container.Resolve<BaseConfigurationService<UiConfig>>().Save(new UiConfig { DarkMode = true, EnableSpeechTemplate = true });
         }
 
         public FrontHost Host { get; }

@@ -76,7 +76,6 @@ namespace Clients.NewPay.Enums
     public enum ResponseCodeError
     {
         Success,
-        Error,
         OperationInFundsProcess,
         OperationNotFound,
         OperationNotPaid

@@ -8,8 +8,8 @@ using System.Text.Json;
 var app = WebApplication.Create(args);
 app.UseWebSockets();
 
-var accounts = JsonSerializer.Deserialize<Account[]>(
-    File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "accounts.json")), JsonSerializerOptions.Web)!;
+var accounts = JsonSerializer.Deserialize<AccountsFile>(
+    File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "accounts.json")), JsonSerializerOptions.Web)!.Accounts;
 var sales = new ConcurrentDictionary<string, Sale>();
 var listeners = new ConcurrentDictionary<string, ConcurrentDictionary<WebSocket, bool>>();
 
@@ -106,6 +106,7 @@ app.Run();
 
 record Pos(string PosKey, string PosName);
 record Account(string ApiKey, string UserToken, Pos[] Pos);
+record AccountsFile(Account[] Accounts);
 record SaleItem(string Title, decimal Amount, decimal Price);
 record SaleRequest(string PosKey, decimal Sum, SaleItem[] Items, int PayLifetimeInSecond);
 
@@ -122,5 +123,5 @@ record Sale(string Token, Account Account, SaleRequest Request, DateTime Created
 }
 
 enum ResponseCode { Success, Error }
-enum ResponseCodeError { Success, Error, OperationInFundsProcess, OperationNotFound, OperationNotPaid }
+enum ResponseCodeError { Success, OperationInFundsProcess, OperationNotFound, OperationNotPaid }
 enum TransactionStatus { Created, Paid, Canceled, Refunded }

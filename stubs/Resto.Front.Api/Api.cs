@@ -96,10 +96,7 @@ namespace Resto.Front.Api.Data.Common
 
 namespace Resto.Front.Api.Data.Payments
 {
-    public interface IPaymentType : IEntity
-    {
-        string Name { get; }
-    }
+    public interface IPaymentType : IEntity { }
 
     public interface IPaymentItem
     {

@@ -24,7 +24,7 @@ namespace Plugin.Tests
             plugin.Host.RaiseBeforeOrderBill(order);
             Assert.Equal(new[] { "ShowNewPayActionDialog" }, plugin.Views.Shown);
             plugin.Views.SpeechTemplateAction();
-            Assert.Equal("NewPay 300", order.Payments.Select(p => $"{p.Type.Name} {p.Sum}").Single());
+            Assert.Equal("NewPay 300", order.Payments.Select(p => $"{((PaymentType)p.Type).Name} {p.Sum}").Single());
 
             plugin.Container.Resolve<BaseConfigurationService<UiConfig>>().Save(new UiConfig { EnableSpeechTemplate = false });
             plugin.Host.RaiseBeforeOrderBill(order);

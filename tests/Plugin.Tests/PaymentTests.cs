@@ -61,7 +61,7 @@ namespace Plugin.Tests
 
             operations.AddNewPayPaymentType(order, operations.AuthenticateByPin(PluginHarness.UserPin));
 
-            Assert.Equal(new[] { "Cash 100", "Cash 50", "NewPay 400" }, order.Payments.Select(p => $"{p.Type.Name} {p.Sum}"));
+            Assert.Equal(new[] { "Cash 100", "Cash 50", "NewPay 400" }, order.Payments.Select(p => $"{((PaymentType)p.Type).Name} {p.Sum}"));
             plugin.Host.PaymentTypes.Clear();
             Assert.Null(operations.GetNewPayPaymentType());
         }

@@ -72,8 +72,9 @@ namespace Plugin.Sdk.Extensions.Builder
         {
             try
             {
-                // Checking what it implements makes the runtime load the class and its fields' types.
-                return typeof(IDisposable).IsAssignableFrom(type) || type.IsClass;
+                // Asking what it implements makes the runtime load the class and its fields' types.
+                typeof(IDisposable).IsAssignableFrom(type);
+                return true;
             }
             catch (TypeLoadException)
             {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 using Autofac;
 using Autofac.Core;
 using Plugin.Sdk.Wpf.Enums;
@@ -42,8 +43,10 @@ namespace Plugin.Sdk.Wpf.Services
                 var screen = new AppRouterScreen();
                 var window = screen.View;
                 window.WindowStartupLocation = WindowStartupLocation.Manual;
-                window.Left = monitor.WorkingArea.Left;
-                window.Top = monitor.WorkingArea.Top;
+                //  the monitor's area is in pixels, the window's place in device-independent units
+                var dpi = VisualTreeHelper.GetDpi(window);
+                window.Left = monitor.WorkingArea.Left / dpi.DpiScaleX;
+                window.Top = monitor.WorkingArea.Top / dpi.DpiScaleY;
                 window.Loaded += (_, _) => window.WindowState = WindowState.Maximized;
                 window.Closed += (_, _) => _windows.Remove(typeof(TViewModel));
                 _windows[typeof(TViewModel)] = screen;

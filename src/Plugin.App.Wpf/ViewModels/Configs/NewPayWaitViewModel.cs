@@ -26,6 +26,7 @@ namespace Plugin.App.Wpf.ViewModels.Configs
         private readonly Func<PayStatus> _isForceComplete;
         private readonly Action _onCancel;
         private readonly Action _onComplete;
+        private readonly IDisposable _polling;
 
         [Reactive]
         public DateTime LastForce { get; set; }
@@ -91,7 +92,7 @@ namespace Plugin.App.Wpf.ViewModels.Configs
             }));
 
             //  every 5 second, ignored if error
-            d.Add(Observable.Timer(TimeSpan.FromSeconds(10), TimeSpan.FromSeconds(5),
+            d.Add(_polling = Observable.Timer(TimeSpan.FromSeconds(10), TimeSpan.FromSeconds(5),
                 //  it needs for bind to current dispatcher
                 RxApp.MainThreadScheduler).Subscribe((x) =>
             {
@@ -190,6 +191,8 @@ namespace Plugin.App.Wpf.ViewModels.Configs
 
         public IObservable<Unit> Complete()
         {
+            //  paid: no more polling, so it can't complete again
+            _polling.Dispose();
             return Observable.StartAsync(() => Task.Factory.StartNew(() =>
             {
                 Dispatcher.Invoke(() =>

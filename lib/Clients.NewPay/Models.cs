@@ -58,7 +58,7 @@ namespace Clients.NewPay.Models
         public int Status { get; set; }
     }
 
-    public class OnPayCallbackResponce
+    public class OnPayCallbackResponse
     {
         public string SaleToken { get; set; }
         public bool? Result { get; set; }

@@ -15,7 +15,7 @@ namespace Clients.NewPay.Payment
         RestResponse<CreateSaleResponse> Create(decimal sum, List<OrderItem> items);
         RestResponse<CheckPaymentResponse> CheckPayment(string saleToken);
         RestResponse<ReturnResponse> Return(string saleToken);
-        void SubscrubeOnPayCallback(string webSocketAdress, string saleToken, Action<OnPayCallbackResponce> onPayCallback, ManualResetEvent exitEvent);
+        void SubscribeOnPayCallback(string webSocketAddress, string saleToken, Action<OnPayCallbackResponse> onPayCallback, ManualResetEvent exitEvent);
         void Cancel();
     }
 
@@ -46,21 +46,21 @@ namespace Clients.NewPay.Payment
         /// <summary>
         ///     Listens on a background thread until the sale's result has come or <paramref name="exitEvent" /> is set.
         /// </summary>
-        public void SubscrubeOnPayCallback(string webSocketAdress, string saleToken,
-            Action<OnPayCallbackResponce> onPayCallback, ManualResetEvent exitEvent)
+        public void SubscribeOnPayCallback(string webSocketAddress, string saleToken,
+            Action<OnPayCallbackResponse> onPayCallback, ManualResetEvent exitEvent)
         {
             _exitEvent = exitEvent;
             Task.Run(() =>
             {
                 using var resultCame = new ManualResetEvent(false);
-                using var client = new WebsocketClient(new Uri(webSocketAdress));
+                using var client = new WebsocketClient(new Uri(webSocketAddress));
                 using var subscription = client.MessageReceived
-                    .Select(message => JsonSerializer.Deserialize<OnPayCallbackResponce>(message.Text, JsonOptions))
-                    .Where(responce => responce?.SaleToken == saleToken)
-                    .Subscribe(responce =>
+                    .Select(message => JsonSerializer.Deserialize<OnPayCallbackResponse>(message.Text, JsonOptions))
+                    .Where(response => response?.SaleToken == saleToken)
+                    .Subscribe(response =>
                     {
-                        onPayCallback(responce);
-                        if (responce.Result.HasValue)
+                        onPayCallback(response);
+                        if (response.Result.HasValue)
                             resultCame.Set();
                     });
                 client.Start().Wait();

@@ -65,8 +65,8 @@ namespace Plugin.App.Services
             Log.Information("[OS version] minor: {minor}, major: {major}", os.Minor, os.Major);
             if (os.Major >= 6) //Vista and upper
                 if (os.Major < 6 || os.Minor >= 2)
-                    _paymentClient.SubscrubeOnPayCallback(
-                        webSocketAdress: response.Data.DataSocket!.WebWocketServer,
+                    _paymentClient.SubscribeOnPayCallback(
+                        webSocketAddress: response.Data.DataSocket!.WebWocketServer,
                         saleToken: response.Data.SaleToken,
                         onPayCallback: OnPay,
                         exitEvent: _exitEvent
@@ -174,10 +174,10 @@ namespace Plugin.App.Services
             return response.Data.Result == true ? PayStatus.Paid : PayStatus.NotPaid;
         }
 
-        private void OnPay(OnPayCallbackResponce responce)
+        private void OnPay(OnPayCallbackResponse response)
         {
-            _appCache.Add($"PayCallback {responce.SaleToken}",
-                responce.Result switch
+            _appCache.Add($"PayCallback {response.SaleToken}",
+                response.Result switch
                 {
                     false => PayStatus.Cancelled,
                     true => PayStatus.Paid,
@@ -217,7 +217,7 @@ namespace Plugin.App.Services
                         comboCost += modifiersCost ?? 0;
 
                         var childModifiersCost = combo.AvailableCommonGroupModifiers?.Sum(modifier =>
-                            modifier.Items.Sum(childModifer => childModifer.Product?.Price));
+                            modifier.Items.Sum(childModifier => childModifier.Product?.Price));
                         comboCost += childModifiersCost ?? 0;
 
                         var simpleCost =
@@ -225,7 +225,7 @@ namespace Plugin.App.Services
                         comboCost += simpleCost;
 
                         var primaryChildModifiersCost = combo.AvailableComponentGroupModifiers?.Sum(modifier =>
-                            modifier.Items.Sum(childModifer => childModifer.Product?.Price));
+                            modifier.Items.Sum(childModifier => childModifier.Product?.Price));
                         comboCost += primaryChildModifiersCost ?? 0;
                         var primarySimpleCost =
                             combo.AvailableComponentSimpleModifiers?.Sum(modifier => modifier.Product.Price) ?? 0;

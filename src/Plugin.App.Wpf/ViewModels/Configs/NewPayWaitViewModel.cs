@@ -72,19 +72,19 @@ namespace Plugin.App.Wpf.ViewModels.Configs
             ForceCheckCommand = ReactiveCommand.CreateFromObservable(ForceCheck);
 
             StatusMessage = "Ожидание оплаты";
-            var d = new CompositeDisposable();
-            d.Add(CancelCommand.ThrownExceptions.Subscribe((ex) =>
+            var disposables = new CompositeDisposable();
+            disposables.Add(CancelCommand.ThrownExceptions.Subscribe((ex) =>
             {
                 _logger.Error(ex, ex.Message);
             }));
 
-            d.Add(CompleteCommand.ThrownExceptions.Subscribe((ex) =>
+            disposables.Add(CompleteCommand.ThrownExceptions.Subscribe((ex) =>
             {
                 _logger.Error(ex, ex.Message);
             }));
 
 
-            d.Add(Observable.Timer(TimeSpan.FromSeconds(0), TimeSpan.FromSeconds(1),
+            disposables.Add(Observable.Timer(TimeSpan.FromSeconds(0), TimeSpan.FromSeconds(1),
                 //  it needs for bind to current dispatcher
                 RxApp.MainThreadScheduler).Subscribe((_) =>
             {
@@ -92,7 +92,7 @@ namespace Plugin.App.Wpf.ViewModels.Configs
             }));
 
             //  every 5 second, ignored if error
-            d.Add(_polling = Observable.Timer(TimeSpan.FromSeconds(10), TimeSpan.FromSeconds(5),
+            disposables.Add(_polling = Observable.Timer(TimeSpan.FromSeconds(10), TimeSpan.FromSeconds(5),
                 //  it needs for bind to current dispatcher
                 RxApp.MainThreadScheduler).Subscribe((x) =>
             {
@@ -146,7 +146,7 @@ namespace Plugin.App.Wpf.ViewModels.Configs
             }));
 
 
-            _disposables = d;
+            _disposables = disposables;
         }
 
         public string UrlPathSegment { get; } = nameof(NewPayWaitViewModel);

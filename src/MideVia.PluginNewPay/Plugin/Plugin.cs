@@ -37,12 +37,7 @@ namespace Plugin
 
                 _container = new ContainerBuilder()
                     .AddIiko()
-                    .AddLogger(() =>
-                    {
-                        var loggerConfiguration = new Serilog.LoggerConfiguration();
-
-                        return loggerConfiguration;
-                    }, _frontPlugin.GetTags)
+                    .AddLogger(() => new Serilog.LoggerConfiguration(), _frontPlugin.GetTags)
                     .AddAndRegisterWorkers(executingAssembly, _subscription)
                     .AddAndRegisterHandlers(executingAssembly, _subscription)
                     .AddPluginConfigurations(_frontPlugin)
@@ -113,12 +108,10 @@ namespace Plugin
     {
         public Dictionary<string, string> GetTags(IComponentContext context)
         {
-            var tags = new Dictionary<string, string>()
+            return new Dictionary<string, string>()
             {
                 {"UserToken", context.Resolve<BaseConfigurationService<NewPayConfig>>().Get().UserToken}
             };
-
-            return tags;
         }
 
         public void Configuration(ContainerBuilder builder)

@@ -40,7 +40,7 @@ namespace Plugin.App.Wpf.ViewModels.Configs
             GenerateQrCodeCommand = ReactiveCommand.CreateFromObservable(GenerateQrCode);
             SetPaidStateCommand = ReactiveCommand.CreateFromObservable(SetPaidState);
             SetCancelStateCommand = ReactiveCommand.CreateFromObservable(SetCancelState);
-            var disposable = new CompositeDisposable
+            _disposables = new CompositeDisposable
             {
                 GenerateQrCodeCommand.ThrownExceptions.Subscribe((ex) =>
                 {
@@ -55,8 +55,6 @@ namespace Plugin.App.Wpf.ViewModels.Configs
                     _logger.Error(ex, ex.Message);
                 }),
             };
-
-            _disposables = disposable;
         }
 
         public string UrlPathSegment { get; } = nameof(GuestQrViewModel);

@@ -41,7 +41,7 @@ namespace Plugin.App.Wpf.ViewModels.Configs
 
         #region Public Properties
 
-        public Dispatcher Dispatcher => ((DispatcherObject) (HostScreen as Sdk.Wpf.ViewModels.AppRouterScreen).View).Dispatcher;
+        public Dispatcher Dispatcher => (HostScreen as Sdk.Wpf.ViewModels.AppRouterScreen).View.Dispatcher;
         
         public string UrlPathSegment => nameof(CashRegisterSelectionViewModel);
         

@@ -47,7 +47,7 @@ namespace Plugin.App.Wpf.ViewModels.Configs
 
         #endregion
         
-        public Dispatcher Dispatcher => ((DispatcherObject) (HostScreen as Sdk.Wpf.ViewModels.AppRouterScreen).View).Dispatcher;
+        public Dispatcher Dispatcher => (HostScreen as Sdk.Wpf.ViewModels.AppRouterScreen).View.Dispatcher;
         
         public string UrlPathSegment { get; } = nameof(NewPayConfiguratorViewModel);
         

@@ -43,7 +43,7 @@ namespace Plugin.App.Wpf.ViewModels.Configs
         #endregion
 
         #region IRoutableViewModel
-        public Dispatcher Dispatcher => ((DispatcherObject) (HostScreen as Sdk.Wpf.ViewModels.AppRouterScreen).View).Dispatcher;
+        public Dispatcher Dispatcher => (HostScreen as Sdk.Wpf.ViewModels.AppRouterScreen).View.Dispatcher;
         
         public string UrlPathSegment { get; } = nameof(UiConfiguratorViewModel);
         

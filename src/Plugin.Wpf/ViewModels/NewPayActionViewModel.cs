@@ -50,7 +50,7 @@ public class NewPayActionViewModel : ReactiveObject, IRoutableViewModel
 
     [Reactive] public bool EnableSpeechTemplate { get; set; }
 
-    public Dispatcher Dispatcher => ((DispatcherObject) (HostScreen as AppRouterScreen)!.View!).Dispatcher;
+    public Dispatcher Dispatcher => (HostScreen as AppRouterScreen)!.View.Dispatcher;
 
     public string UrlPathSegment => "NewPayActionViewModel";
 
@@ -76,7 +76,7 @@ public class NewPayActionViewModel : ReactiveObject, IRoutableViewModel
         Dispatcher.Invoke(() =>
         {
             _disposables.Dispose();
-            ((Window) (HostScreen as AppRouterScreen)!.View)!.Close();
+            (HostScreen as AppRouterScreen)!.View.Close();
         });
     }), RxApp.MainThreadScheduler);
 
@@ -85,7 +85,7 @@ public class NewPayActionViewModel : ReactiveObject, IRoutableViewModel
         Dispatcher.Invoke(() =>
         {
             _disposables.Dispose();
-            ((Window) (HostScreen as AppRouterScreen)!.View)!.Close();
+            (HostScreen as AppRouterScreen)!.View.Close();
         });
     }), RxApp.MainThreadScheduler);
 }

@@ -52,7 +52,7 @@ public class NewPayActionViewModel : ReactiveObject, IRoutableViewModel
 
     public Dispatcher Dispatcher => (HostScreen as AppRouterScreen)!.View.Dispatcher;
 
-    public string UrlPathSegment => "NewPayActionViewModel";
+    public string UrlPathSegment => nameof(NewPayActionViewModel);
 
     public IScreen HostScreen { get; }
     

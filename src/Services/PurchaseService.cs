@@ -64,7 +64,7 @@ namespace Plugin.App.Services
             var os = Environment.OSVersion.Version;
             Log.Information("[OS version] minor: {minor}, major: {major}", os.Minor, os.Major);
             if (os.Major >= 6) //Vista and upper
-                if (os.Major < 6 || os.Minor >= 2)
+                if (os.Major > 6 || os.Minor >= 2)
                     _paymentClient.SubscribeOnPayCallback(
                         webSocketAddress: response.Data.DataSocket!.WebWocketServer,
                         saleToken: response.Data.SaleToken,
@@ -141,7 +141,7 @@ namespace Plugin.App.Services
             return _appCache.GetOrAdd($"PayCallback {saleToken}", options =>
             {
                 var os = Environment.OSVersion.Version;
-                if (os.Major < 6 || os.Major >= 6 && os.Minor < 2)
+                if (os.Major < 6 || os.Major == 6 && os.Minor < 2)
                 {
                     options.AbsoluteExpiration = DateTimeOffset.Now.AddSeconds(5);
                     return ForcePaidCheck(saleToken);

@@ -31,7 +31,8 @@ namespace Plugin.App.Extensions
 
         public static void AddNewPayPaymentType(this IOperationService operationService, IOrder order, ICredentials credentials)
         {
-            var paymentType = GetNewPayPaymentType(operationService);
+            var paymentType = GetNewPayPaymentType(operationService)
+                ?? throw new InvalidOperationException("Тип оплаты NewPay не найден среди типов оплаты терминала.");
 
             var newExternalPaymentItemAdditionalData = new ExternalPaymentItemAdditionalData {CustomData = null};
             var editSession = operationService.CreateEditSession();

@@ -64,6 +64,7 @@ namespace Plugin.Tests
             Assert.Equal(new[] { "Cash 100", "Cash 50", "NewPay 400" }, order.Payments.Select(p => $"{((PaymentType)p.Type).Name} {p.Sum}"));
             plugin.Host.PaymentTypes.Clear();
             Assert.Null(operations.GetNewPayPaymentType());
+            Assert.Throws<InvalidOperationException>(() => operations.AddNewPayPaymentType(order, operations.AuthenticateByPin(PluginHarness.UserPin)));
         }
 
         [Fact]

@@ -342,7 +342,7 @@ namespace Plugin.App.Wpf.ViewModels.Configs
 
         public bool CanForceCheck(DateTime lastForce)
         {
-            return lastForce.AddSeconds(10) >= DateTime.Now;
+            return lastForce.AddSeconds(10) <= DateTime.Now;
         }
     }
 }

@@ -48,7 +48,11 @@ namespace Plugin.Sdk.Wpf.Services
                 window.Left = monitor.WorkingArea.Left / dpi.DpiScaleX;
                 window.Top = monitor.WorkingArea.Top / dpi.DpiScaleY;
                 window.Loaded += (_, _) => window.WindowState = WindowState.Maximized;
-                window.Closed += (_, _) => _windows.Remove(typeof(TViewModel));
+                window.Closed += (_, _) =>
+                {
+                    if (_windows.TryGetValue(typeof(TViewModel), out var current) && current == screen)
+                        _windows.Remove(typeof(TViewModel));
+                };
                 _windows[typeof(TViewModel)] = screen;
                 var viewModel = Navigate<TViewModel>(screen, parameters, false);
                 window.Show();
